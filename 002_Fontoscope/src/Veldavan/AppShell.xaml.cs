@@ -1,0 +1,11 @@
+using LordaNia.Pages;
+
+namespace LordaNia;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}
