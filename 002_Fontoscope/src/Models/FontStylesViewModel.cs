@@ -763,6 +763,7 @@ namespace LordaNia.Models
             double dpiFactor = 1D;
             double appScaling = 1D;
 
+#if MACCATALYST
             if (page != null)
             {
                 await page.Dispatcher.DispatchAsync(() =>
@@ -784,6 +785,7 @@ namespace LordaNia.Models
                     }
                 });
             }
+#endif
 
             if (dpiFactor <= 0)
             {

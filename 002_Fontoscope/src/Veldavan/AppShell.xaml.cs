@@ -1,4 +1,3 @@
-using LordaNia.Pages;
 
 namespace LordaNia;
 

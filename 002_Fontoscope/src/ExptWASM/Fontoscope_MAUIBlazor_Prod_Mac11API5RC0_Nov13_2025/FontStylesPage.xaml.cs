@@ -17,15 +17,6 @@ public partial class FontStylesPage : ContentPage
 		InitializeComponent();
 	}
 
-    public FontStylesPage( FontStylesViewModel vm )
-    {
-        InitializeComponent();
-
-        this.BindingContext = vm;
-
-        this.CanvasControl_ws.CanvasPanel = vm;
-    }
-
     // Called to reset ViewModel to empty/null conditions
     public void ClearViewModel()
     {

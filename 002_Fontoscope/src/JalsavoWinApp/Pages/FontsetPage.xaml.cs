@@ -1,4 +1,3 @@
-using Fontoscope;
 using LordaNia.Models;
 namespace LordaNia;
 

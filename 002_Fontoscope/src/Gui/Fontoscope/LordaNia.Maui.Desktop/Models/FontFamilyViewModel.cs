@@ -245,7 +245,7 @@ namespace LordaNia.Models
                         CatalogImage? defaultImage = catalogImage ?? catalogItem.GetDefaultImage();
                         if (defaultImage != null) {
                             string? imageUrl = Gallery.Gallery.GetImageUrl(CatalogData.SizeVariants, CatalogData.ImageBaseUrl, defaultImage.ImageKey, defaultImage.ImageSizes, (ushort) 720, DataImageFormat.Webp, out srcImageWidth, out srcImageHeight);
-                            data = await Service.GetBuffer(imageUrl, false);
+                            data = await Service.GetByteArray(imageUrl, false);
                         }
                     });
 
@@ -298,7 +298,7 @@ namespace LordaNia.Models
             int desiredHeight = this.pageHeight - gridMargin - gridMargin - fontFamilyRowHeight - controlsRowHeight;
             int AspectFittedWidth = 0;
             int AspectFittedHeight = 0;
-            Gallery.Gallery.AspectFit(srcImageWidth, srcImageHeight, desiredWidth, desiredHeight, ref AspectFittedWidth, ref AspectFittedHeight);
+            Gallery.Gallery.AspectFit(srcImageWidth, srcImageHeight, desiredWidth, desiredHeight, out AspectFittedWidth, out AspectFittedHeight);
             return (AspectFittedWidth, AspectFittedHeight);
         }
 
