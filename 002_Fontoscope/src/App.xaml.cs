@@ -1,0 +1,11 @@
+namespace LordaNia;
+
+public partial class App : Application
+{
+    public App()
+    {
+        InitializeComponent();
+
+        MainPage = new LoadingPage();
+    }
+}
