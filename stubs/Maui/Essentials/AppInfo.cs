@@ -1,5 +1,6 @@
 // Stand-in for .NET MAUI's AppInfo (Microsoft.Maui.ApplicationModel): the version of the app's assembly.
 using System.Reflection;
+using Microsoft.Maui.Controls;
 
 namespace Microsoft.Maui.ApplicationModel;
 
@@ -12,10 +13,10 @@ public static class AppInfo
 {
     public static IAppInfo Current { get; } = new AppInfoImplementation();
 
-    private sealed class AppInfoImplementation : IAppInfo
+    sealed class AppInfoImplementation : IAppInfo
     {
-        // The app's assembly: the one that holds the Application class, else the entry assembly.
+        // The app's assembly is the one of its Application class (the entry assembly is the host); before an app runs, the entry assembly.
         public string VersionString =>
-            Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "1.0.0";
+            (Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly())!.GetName().Version!.ToString(3);
     }
 }
