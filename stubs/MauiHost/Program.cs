@@ -1,8 +1,9 @@
 // Stand-in for the platform that runs the MAUI app: starts it, prints its screen, and takes commands on stdin
 // (tap TEXT, type FIELD TEXT, size W H, quit) until the app quits or the input ends.
+using LordaNia;
 using MauiHost;
 
-var screen = new TextScreen();
+var screen = new TextScreen(MauiProgram.CreateMauiApp());
 Console.WriteLine(screen.Render());
 var input = Task.Run(() =>
 {

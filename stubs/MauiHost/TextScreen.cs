@@ -1,5 +1,4 @@
 // Stand-in for the platform's window: shows the app's visual tree as lines of text and acts on it as a user would.
-using LordaNia;
 using LordaNia.Data;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -7,6 +6,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Platform;
 
 namespace MauiHost;
@@ -16,10 +16,10 @@ public sealed class TextScreen
     private readonly Window window;
     private int browserShown = Launcher.OpenedAddresses.Count;
 
-    // Does what the Mac Catalyst AppDelegate does: the app from MauiProgram, its MainPage in a 1200x800 window
-    public TextScreen()
+    // Does what the Mac Catalyst AppDelegate does with the app from MauiProgram: its MainPage in a 1200x800 window
+    public TextScreen(MauiApp app)
     {
-        window = MauiPlatform.Show(MauiProgram.CreateMauiApp());
+        window = MauiPlatform.Show(app);
         WaitForQuiet();
     }
 

@@ -39,8 +39,12 @@ public static class XamlLoader
                 }
                 else if (!name.Contains('.') && o.GetType().GetEvent(name) is { } ev)
                 {
-                    var handler = root.GetType().GetMethod(a.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
-                    ev.AddEventHandler(o, Delegate.CreateDelegate(ev.EventHandlerType!, root, handler));
+                    // The overload of that name that fits the event
+                    var handler = root.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(m => m.Name == a.Value)
+                        .Select(m => Delegate.CreateDelegate(ev.EventHandlerType!, root, m, false))
+                        .First(d => d != null)!;
+                    ev.AddEventHandler(o, handler);
                 }
                 else
                 {
