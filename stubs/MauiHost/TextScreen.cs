@@ -81,9 +81,10 @@ public sealed class TextScreen
 
     private bool Tap(string text) => UIThread.Invoke(() =>
     {
-        // The first element showing exactly TEXT, else the first whose text holds it; what lies on top (ZIndex) first
+        // The first button, toolbar item or tappable element (items included) showing exactly TEXT, else the first whose
+        // text holds it; what lies on top (ZIndex) first
         var shown = (CurrentPage?.ToolbarItems.Select(item => ((Element)item, item.Text ?? string.Empty)) ?? [])
-            .Concat(Visible(window.Page!).OrderByDescending(ZIndex).Select(e => (e, Shown(e))))
+            .Concat(Visible(window.Page!).Where(Tappable).OrderByDescending(ZIndex).Select(e => (e, Shown(e))))
             .Where(pair => pair.Item2.Length > 0)
             .ToList();
         var target = shown.FirstOrDefault(pair => pair.Item2 == text).Item1 ?? shown.FirstOrDefault(pair => pair.Item2.Contains(text, StringComparison.Ordinal)).Item1;
@@ -115,6 +116,18 @@ public sealed class TextScreen
         var size = argument.Split(' ').Select(double.Parse).ToArray();
         UIThread.Invoke(() => window.Page!.Layout(new Rect(0, 0, size[0], size[1])));
         return true;
+    }
+
+    private static bool Tappable(Element element)
+    {
+        for (Element? e = element; e != null; e = InItem(e) ? e.Parent : null)
+        {
+            if (e is Button || e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     private static int ZIndex(Element element)
