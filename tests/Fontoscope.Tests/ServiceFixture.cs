@@ -1,3 +1,4 @@
+using System.Reflection;
 using FontService;
 using LordaNia.Common;
 using LordaNia.Data;
@@ -16,7 +17,7 @@ public sealed class ServiceFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        app = FontServiceApp.Create(["--urls", "http://127.0.0.1:0"]);
+        app = FontServiceApp.Create(["--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning"]);
         await app.StartAsync();
         Root = app.Urls.First() + "/";
         PointAt(Root);
@@ -31,6 +32,10 @@ public sealed class ServiceFixture : IAsyncLifetime
         await app.DisposeAsync();
         Directory.Delete(temp, true);
     }
+
+    // The app holds the single-instance guard for its life; a test that starts it anew needs it free, as a new process would
+    public static void ReleasePipe() =>
+        (typeof(Pipe).GetField("server", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null) as IDisposable)?.Dispose();
 
     public static void PointAt(string root) =>
         ServiceData.Init(new AppSettings { ServiceUrl = root + "api/", CdnUrl = root + "fonts/", StoreUrl = "https://fontstore.example/" });

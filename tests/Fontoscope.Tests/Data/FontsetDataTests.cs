@@ -1,4 +1,3 @@
-using System.Reflection;
 using FontService;
 using LordaNia.Common;
 using LordaNia.Data;
@@ -152,8 +151,7 @@ public class FontsetDataTests
         }
         finally
         {
-            // The app holds the guard for its life; the other tests need it free
-            ((IDisposable)typeof(Pipe).GetField("server", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Dispose();
+            ServiceFixture.ReleasePipe();
         }
     }
 }
