@@ -5,6 +5,8 @@ using MauiHost;
 
 var screen = new TextScreen(MauiProgram.CreateMauiApp());
 Console.WriteLine(screen.Render());
+TextScreen.WaitForQuiet();
+Console.WriteLine(screen.Render());
 var input = Task.Run(() =>
 {
     string? line;

@@ -20,13 +20,12 @@ public sealed class TextScreen
     public TextScreen(MauiApp app)
     {
         window = MauiPlatform.Show(app);
-        WaitForQuiet();
     }
 
     public Task QuitRequested => MauiPlatform.QuitRequested;
 
-    // Until the app's UI thread has been quiet for a moment
-    public static void WaitForQuiet() => UIThread.WaitForQuiet(TimeSpan.FromMilliseconds(500), TimeSpan.FromSeconds(5));
+    // Until the app's UI thread has been quiet for a moment (longer than the search box waits for more typing)
+    public static void WaitForQuiet() => UIThread.WaitForQuiet(TimeSpan.FromMilliseconds(800), TimeSpan.FromSeconds(5));
 
     // One command: tap TEXT, type FIELD TEXT, size W H; false when nothing took it
     public bool Execute(string command)
@@ -57,6 +56,10 @@ public sealed class TextScreen
         }
         foreach (var element in Visible(window.Page!))
         {
+            if (element is CollectionView { ItemsLayout: GridItemsLayout grid })
+            {
+                lines.Add($"({grid.Span} columns)");
+            }
             if (element.Parent is CollectionView)
             {
                 lines.Add("  - " + string.Join("  ", Visible(element).Select(Shown).Where(text => text.Length > 0)));

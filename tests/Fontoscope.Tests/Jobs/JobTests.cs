@@ -4,8 +4,6 @@ using LordaNia.Common;
 using LordaNia.Data;
 using LordaNia.FontRes;
 using MauiHost;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
 
 namespace Fontoscope.Tests.Jobs;
 
@@ -36,7 +34,9 @@ public class JobTests
     {
         var app = MauiProgram.CreateMauiApp();
         ServiceFixture.PointAt(root ?? service.Root);
-        return new TextScreen(app);
+        var screen = new TextScreen(app);
+        TextScreen.WaitForQuiet();
+        return screen;
     }
 
     private static string Run(TextScreen screen, params string[] commands)
@@ -107,15 +107,12 @@ public class JobTests
     public void Catalog_ColumnsFollowTheWindowWidth()
     {
         var screen = Start();
-        static int Span() => UIThread.Invoke(() =>
-            ((GridItemsLayout)((CollectionView)Shell.Current.CurrentPage.FindByName("collectionViewCatalog")!).ItemsLayout!).Span);
 
-        Assert.Equal(3, Span());
-        Run(screen, "size 800 600");
-        Assert.Equal(2, Span());
-        Run(screen, "size 3000 800");
-        Assert.Equal(6, Span());
-        Assert.Equal(8, Items(screen.Render()).Length);
+        var shown = screen.Render();
+        Assert.Contains("(3 columns)", shown);
+        Assert.Equal(8, Items(shown).Length);
+        Assert.Contains("(2 columns)", Run(screen, "size 800 600"));
+        Assert.Contains("(6 columns)", Run(screen, "size 3000 800"));
     }
 
     [Fact]
