@@ -8,7 +8,6 @@ namespace LordaNia.Data;
 public static class CatalogData
 {
     private const int maxDownloads = 8;
-    private const int thumbnailWidth = 360;
     private static List<CatalogItem> catalogItems = [];
     private static ServiceSortOrder sortOrder;
     private static ServiceFontFilter fontFilter;
@@ -16,7 +15,7 @@ public static class CatalogData
     public static List<ImageSize> SizeVariants => Gallery.Gallery.DataImageSizeVariants;
     public static string ImageBaseUrl => Gallery.Gallery.ImageBaseUrl;
 
-    /// <summary>The families shown, in the service's order; a new list each time.</summary>
+    /// <summary>The families shown that have posters, in the service's order; a new list each time.</summary>
     public static List<CatalogItem> CatalogViewItems { get; private set; } = [];
 
     internal static bool IsLoaded => catalogItems.Count > 0;
@@ -50,7 +49,7 @@ public static class CatalogData
         sortOrder = sortOrderParam;
         fontFilter = fontFilterParam;
         var fonts = await GetFonts(sortOrder, fontFilter) ?? [];
-        List<CatalogItem> items = [.. fonts.Select(f => CatalogItemFromFontCode(f.FontCode)).OfType<CatalogItem>()];
+        List<CatalogItem> items = [.. fonts.Select(f => CatalogItemFromFontCode(f.FontCode)).OfType<CatalogItem>().Where(i => i.CatalogImages.Count > 0)];
 
         List<Task> tasks = [];
         int countTasks = 0;
@@ -78,13 +77,11 @@ public static class CatalogData
     private static Task<List<CatalogItem>?> GetFonts(ServiceSortOrder sortOrderParam, ServiceFontFilter fontFilterParam) =>
         Service.GetJson<List<CatalogItem>>($"fonts?sort={sortOrderParam.ToString().ToLowerInvariant()}&filter={fontFilterParam.ToString().ToLowerInvariant()}");
 
-    // The default poster at the small variant, or for a family without posters its first style as a pangram
+    // The default poster at the small variant
     private static async Task SetThumbnail(CatalogItem item)
     {
-        var image = item.GetDefaultImage();
-        string url = image != null
-            ? Gallery.Gallery.GetImageUrl(SizeVariants, ImageBaseUrl, image.ImageKey, image.ImageSizes, DataImageHeightVariant.Small, DataImageFormat.Webp, out _, out _)
-            : item.FontStyles.Count > 0 ? ServiceData.GetPangramUrl(item.FontStyles[0].FontStyleId, UI.Pangram, 1, thumbnailWidth, UI.DefaultPangramSize) : "";
-        item.ImageFilePath = url.Length > 0 && await Service.GetByteArray(url, true) != null ? Storage.GetCacheFilePath(url) : "";
+        var image = item.GetDefaultImage()!;
+        string url = Gallery.Gallery.GetImageUrl(SizeVariants, ImageBaseUrl, image.ImageKey, image.ImageSizes, DataImageHeightVariant.Small, DataImageFormat.Webp, out _, out _);
+        item.ImageFilePath = await Service.GetByteArray(url, true) != null ? Storage.GetCacheFilePath(url) : "";
     }
 }

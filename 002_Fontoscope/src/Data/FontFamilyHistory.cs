@@ -8,7 +8,7 @@ public class FontFamilyHistory(AppSettings? appSettings)
     private readonly List<CatalogItem> items = [];
     private int current = -1;
 
-    /// <summary>Appends the item and makes it current; for null the family after the newest one in CatalogViewItems that has images.</summary>
+    /// <summary>Appends the item and makes it current; for null the family after the newest one in CatalogViewItems.</summary>
     public CatalogItem? SetCurrentItem(CatalogItem? item)
     {
         item ??= GetFollowingItem();
@@ -40,14 +40,6 @@ public class FontFamilyHistory(AppSettings? appSettings)
     {
         var view = CatalogData.CatalogViewItems;
         int newest = items.Count > 0 ? view.FindIndex(i => i.FontCode == items[^1].FontCode) : -1;
-        for (int n = 1; n <= view.Count; n++)
-        {
-            var item = view[(newest + n) % view.Count];
-            if (item.CatalogImages.Count > 0)
-            {
-                return item;
-            }
-        }
-        return null;
+        return view.Count > 0 ? view[(newest + 1) % view.Count] : null;
     }
 }

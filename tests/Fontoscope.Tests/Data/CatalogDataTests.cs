@@ -34,7 +34,7 @@ public class CatalogDataTests(ServiceFixture service)
     [InlineData(ServiceSortOrder.Alphabet, ServiceFontFilter.Serif)]
     [InlineData(ServiceSortOrder.Recency, ServiceFontFilter.Script)]
     [InlineData(ServiceSortOrder.Alphabet, ServiceFontFilter.Display)]
-    public async Task SortAndFilter_GiveTheServicesOrderWithThumbnails(ServiceSortOrder sortOrder, ServiceFontFilter fontFilter)
+    public async Task SortAndFilter_GiveTheServicesOrderOfFamiliesWithPosters(ServiceSortOrder sortOrder, ServiceFontFilter fontFilter)
     {
         var before = CatalogData.CatalogViewItems;
         await CatalogData.Sort(sortOrder);
@@ -42,19 +42,19 @@ public class CatalogDataTests(ServiceFixture service)
         var fonts = await new HttpClient().GetFromJsonAsync<List<JsonElement>>(
             $"{service.Root}api/fonts?sort={sortOrder.ToString().ToLowerInvariant()}&filter={fontFilter.ToString().ToLowerInvariant()}");
         Assert.NotSame(before, CatalogData.CatalogViewItems);
-        Assert.Equal(fonts!.Select(f => f.GetProperty("code").GetString()), CatalogData.CatalogViewItems.Select(i => i.FontCode));
+        Assert.Equal(fonts!.Select(f => f.GetProperty("code").GetString()!).Where(c => CatalogData.CatalogItemFromFontCode(c)!.CatalogImages.Count > 0),
+            CatalogData.CatalogViewItems.Select(i => i.FontCode));
         foreach (var item in CatalogData.CatalogViewItems)
         {
-            var (_, height) = Storage.GetImageSize(File.ReadAllBytes(item.ImageFilePath));
-            Assert.Equal(item.CatalogImages.Count > 0 ? 240 : 60, height);
+            Assert.Equal(240, Storage.GetImageSize(File.ReadAllBytes(item.ImageFilePath)).Item2);
         }
     }
 
     [Fact]
-    public async Task RandomOrder_HasEveryFamily()
+    public async Task RandomOrder_HasEveryFamilyWithPosters()
     {
         await CatalogData.SetCatalogViewItems(ServiceSortOrder.Random, ServiceFontFilter.All);
-        Assert.Equal(FontServiceApp.Store.Families.Select(f => f.FontCode).Order(), CatalogData.CatalogViewItems.Select(i => i.FontCode).Order());
+        Assert.Equal(FontServiceApp.Store.Families.Where(f => f.Posters.Count > 0).Select(f => f.FontCode).Order(), CatalogData.CatalogViewItems.Select(i => i.FontCode).Order());
     }
 
     [Theory]
@@ -84,12 +84,11 @@ public class CatalogDataTests(ServiceFixture service)
     public async Task FontFamilyHistory_PrevNextAndSlideshow()
     {
         await CatalogData.SetCatalogViewItems(ServiceSortOrder.Featured, ServiceFontFilter.All);
-        var withImages = CatalogData.CatalogViewItems.Where(i => i.CatalogImages.Count > 0).ToList();
-        Assert.Empty(CatalogData.CatalogViewItems[^1].CatalogImages);
+        var withImages = CatalogData.CatalogViewItems;
         var history = new FontFamilyHistory(new AppSettings { StoreUrl = "https://fontstore.example/" });
 
         history.SetCurrentItem(withImages[^1]);
-        Assert.Same(withImages[0], history.SetCurrentItem(null)); // families without images skipped, then from the start
+        Assert.Same(withImages[0], history.SetCurrentItem(null)); // past the last family, from the start
         Assert.Same(withImages[^1], history.GetPrevItem());
         Assert.False(history.PeekPrev());
         Assert.Null(history.GetPrevItem());

@@ -79,7 +79,7 @@ public class JobTests
 
         var shown = screen.Render();
         Assert.StartsWith("== //CatalogPage", shown);
-        Assert.Equal(["Marlowe Text", "Aster Sans", "Quill Script", "Marquee Display", "Fjord Grotesk", "Boulevard Stencil", "Lindgren Serif", "Ribbon Hand"], Families(shown));
+        Assert.Equal(["Marlowe Text", "Aster Sans", "Quill Script", "Marquee Display", "Fjord Grotesk", "Boulevard Stencil"], Families(shown));
         Assert.All(Items(shown), item => Assert.StartsWith("image ", item));
         Assert.Empty(RegisteredFonts());
         Assert.False(screen.QuitRequested.IsCompleted);
@@ -110,7 +110,7 @@ public class JobTests
 
         var shown = screen.Render();
         Assert.Contains("(3 columns)", shown);
-        Assert.Equal(8, Items(shown).Length);
+        Assert.Equal(6, Items(shown).Length);
         Assert.Contains("(2 columns)", Run(screen, "size 800 600"));
         Assert.Contains("(6 columns)", Run(screen, "size 3000 800"));
     }
@@ -120,7 +120,7 @@ public class JobTests
     {
         var shown = Run(Start(), "tap Sort: Featured", "tap Alphabet");
 
-        string[] alphabet = ["Aster Sans", "Boulevard Stencil", "Fjord Grotesk", "Lindgren Serif", "Marlowe Text", "Marquee Display", "Quill Script", "Ribbon Hand"];
+        string[] alphabet = ["Aster Sans", "Boulevard Stencil", "Fjord Grotesk", "Marlowe Text", "Marquee Display", "Quill Script"];
         Assert.Equal(alphabet, Families(shown));
         shown = Start().Render();
         Assert.Contains("[Sort: Alphabet]", shown);
@@ -133,7 +133,7 @@ public class JobTests
         var shown = Run(Start(), "tap Style: All", "tap Script");
 
         Assert.Contains("[Style: Script]", shown);
-        Assert.Equal(["Quill Script", "Ribbon Hand"], Families(shown));
+        Assert.Equal(["Quill Script"], Families(shown));
     }
 
     [Fact]
