@@ -310,11 +310,12 @@ public class CatalogViewModel : BaseProperties
                 var catalogItem = CatalogData.CatalogItemFromFontCode(option.FontCode);
                 if (catalogItem != null)
                 {
+                    var route = UI.FontDetailsRoute;
                     if (catalogItem.CatalogImages.Count <= 0)
                     {
-                        UI.FontDetailsRoute = nameof(FontStylesPage);
+                        route = nameof(FontStylesPage);
                     }
-                    await Shell.Current.GoToAsync(UI.FontDetailsRoute, true, new Dictionary<string, object>
+                    await Shell.Current.GoToAsync(route, true, new Dictionary<string, object>
                     {
                         {
                             "paramCatalogItem", catalogItem

@@ -344,7 +344,7 @@ namespace LordaNia.Models
 
                 page.CollectionViewControl.ItemsSource = Items;
 
-                UI.FontDetailsRoute = "FontStylesPage";
+                if (paramCatalogItem == null || paramCatalogItem.CatalogImages.Count > 0) UI.FontDetailsRoute = "FontStylesPage";
 
                 if (paramCatalogItem != null) catalogItem = paramCatalogItem;
                 else if (paramFontStyleCodes != null) fontStyleCodes = paramFontStyleCodes;
@@ -511,7 +511,7 @@ namespace LordaNia.Models
             countItemsVisible = GetCountItemsVisible(pageParam);
             indexItemBuffer = GetIndexItemBuffer(countItemsVisible, countItemsVisible, countBuffersMax, sizeBucketPangrams);
             
-            queueDraw.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
+            queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
 
             IsBusy = false;
         }
@@ -540,7 +540,7 @@ namespace LordaNia.Models
 
             indexItemBuffer = GetIndexItemBuffer(countItemsVisible, countItemsVisible, countBuffersMax, sizeBucketPangrams);
 
-            queueDraw.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
+            queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
 
             IsBusy = false;
         }
@@ -634,7 +634,7 @@ namespace LordaNia.Models
             {
                 int indexFirstItemInBuffer = indexItemBuffer + 1;
                 indexItemBuffer = indexItemBufferNew;
-                queueDraw.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
+                queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
             }
         }
 

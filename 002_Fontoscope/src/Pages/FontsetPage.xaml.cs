@@ -57,7 +57,7 @@ public partial class FontsetPage : ContentPage
 				MessagingCenter.Unsubscribe<FontsetViewModel, FileProgress>(this, FontsetViewModel.DownloadProgress);
 				fontOverlay.Children.Remove(progressGrid);
 			}
-			catch (OperationCanceledException)
+			catch (Exception)
 			{
 				MessagingCenter.Unsubscribe<FontsetViewModel, FileProgress>(this, FontsetViewModel.DownloadProgress);
 				fontOverlay.Children.Clear();
@@ -111,7 +111,7 @@ public partial class FontsetPage : ContentPage
 				MessagingCenter.Unsubscribe<FontsetViewModel, FileProgress>(this, FontsetViewModel.ZippingProgress);
 				fontOverlay.Children.Remove(progressGrid);
 			}
-			catch (OperationCanceledException)
+			catch (Exception)
 			{
 				MessagingCenter.Unsubscribe<FontsetViewModel, FileProgress>(this, FontsetViewModel.ZippingProgress);
 				fontOverlay.Children.Clear();

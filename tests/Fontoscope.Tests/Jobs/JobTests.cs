@@ -4,6 +4,10 @@ using LordaNia.Common;
 using LordaNia.Data;
 using LordaNia.FontRes;
 using MauiHost;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Handlers;
 
 namespace Fontoscope.Tests.Jobs;
 
@@ -163,6 +167,9 @@ public class JobTests
         Assert.StartsWith("== //CatalogPage/FontFamilyPage", Run(screen, "tap Marlowe Text"));
         Run(screen, "tap Back");
         Assert.StartsWith("== //CatalogPage/FontStylesPage", OpenFromSearch(screen, "Ribbon Hand"));
+        // A family without posters is no choice of view: the next family opens on its posters again
+        Run(screen, "tap ←");
+        Assert.StartsWith("== //CatalogPage/FontFamilyPage", Run(screen, "tap Aster Sans"));
     }
 
     [Fact]
@@ -233,6 +240,16 @@ public class JobTests
 
         Assert.InRange(Items(Run(screen, "size 1200 100", "tap Marlowe Text", "tap Styles")).Length, 1, 5);
         Assert.Equal(6, Items(Run(screen, "size 1200 800")).Length);
+
+        // The window grows in the same turn as the page opens, before its first draw has begun
+        Run(screen, "tap Posters", "size 1200 100");
+        UIThread.Invoke(() =>
+        {
+            InputHandler.Tap(Shell.Current.CurrentPage.ToolbarItems.First(item => item.Text == "Styles"));
+            Shell.Current.Layout(new Rect(0, 0, 1200, 800));
+        });
+        TextScreen.WaitForQuiet();
+        Assert.Equal(6, Items(screen.Render()).Length);
     }
 
     [Fact]

@@ -113,7 +113,7 @@ public partial class FontsetPage : ContentPage
     {
         try
         {
-            if (!ServiceData.UrlAppPage.IsNullOrEmpty())
+            if (!ServiceData.UrlRemoteFavorites.IsNullOrEmpty())
             {
                 await Launcher.OpenAsync(ServiceData.UrlRemoteFavorites);
             }

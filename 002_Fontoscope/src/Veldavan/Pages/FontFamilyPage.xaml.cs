@@ -167,9 +167,9 @@ public partial class FontFamilyPage : ContentPage
 
                         do
                         {
-                            Task.Delay(Math.Max(0, 100 + (everyMilliseconds * interval))).Wait();
+                            await Task.Delay(Math.Max(0, 100 + (everyMilliseconds * Math.Min(interval, 1))));
 
-                            if (autoActionLoopRun is true && lastRunComplete is true && currentPage is FontFamilyPage)
+                            if (autoActionLoopRun is true && lastRunComplete is true && Shell.Current.CurrentPage == currentPage)
                             {
 
                                 await Application.Current.Dispatcher.DispatchAsync(task);
@@ -212,14 +212,14 @@ public partial class FontFamilyPage : ContentPage
                                             lastRunComplete = true;
                                     do
                                     {
-                                        Task.Delay(500).Wait();
-                                    } while (autoActionLoopRun is true && currentPage is FontFamilyPage && FontFamilyViewModel.IsControlActive);
+                                        await Task.Delay(500);
+                                    } while (autoActionLoopRun is true && Shell.Current.CurrentPage == currentPage && FontFamilyViewModel.IsControlActive);
 
 
                                 }
                             }
                         }
-                        while (autoActionLoopRun is true && currentPage is FontFamilyPage);
+                        while (autoActionLoopRun is true && Shell.Current.CurrentPage == currentPage);
                         autoActionLoopRun = false;
                     }
                     #endregion
@@ -261,7 +261,7 @@ public partial class FontFamilyPage : ContentPage
 
         void OnStartStopTapped(System.Object sender, System.EventArgs e)
         {
-            if ((sender as Button).TextColor != Color.FromArgb("#8150FF") is true)
+            if (((sender as Button).TextColor != Color.FromArgb("#8150FF")) is true)
             {
 
                 (sender as Button).TextColor = Color.FromArgb("#8150FF");
@@ -282,7 +282,7 @@ public partial class FontFamilyPage : ContentPage
         {
             FontFamilyViewModel.IsPageStoped = true;
             ((FontFamilyViewModel)this.BindingContext).PrevCommand.Execute(null);
-            if (ButtonStartStop.BorderColor == Colors.Red is true)
+            if ((ButtonStartStop.BorderColor == Colors.Red) is true)
             {
                 ButtonStartStop.TextColor = Color.FromArgb("#8150FF");
                 ButtonStartStop.BorderColor = Color.FromArgb("#8150FF");
@@ -294,7 +294,7 @@ public partial class FontFamilyPage : ContentPage
         {
             FontFamilyViewModel.IsPageStoped = true;
             ((FontFamilyViewModel)this.BindingContext).NextCommand.Execute(null);
-            if (ButtonStartStop.BorderColor == Colors.Red is true)
+            if ((ButtonStartStop.BorderColor == Colors.Red) is true)
             {
                 ButtonStartStop.TextColor = Color.FromArgb("#8150FF");
                 ButtonStartStop.BorderColor = Color.FromArgb("#8150FF");
@@ -306,7 +306,7 @@ public partial class FontFamilyPage : ContentPage
         {
             FontFamilyViewModel.IsPageStoped = true;
             ((FontFamilyViewModel)this.BindingContext).PrevImageCommand.Execute(null);
-            if (ButtonStartStop.BorderColor == Colors.Red is true)
+            if ((ButtonStartStop.BorderColor == Colors.Red) is true)
             {
                 ButtonStartStop.TextColor = Color.FromArgb("#8150FF");
                 ButtonStartStop.BorderColor = Color.FromArgb("#8150FF");
@@ -318,7 +318,7 @@ public partial class FontFamilyPage : ContentPage
         {
             FontFamilyViewModel.IsPageStoped = true;
             ((FontFamilyViewModel)this.BindingContext).NextImageCommand.Execute(null);
-            if (ButtonStartStop.BorderColor == Colors.Red is true)
+            if ((ButtonStartStop.BorderColor == Colors.Red) is true)
             {
                 ButtonStartStop.TextColor = Color.FromArgb("#8150FF");
                 ButtonStartStop.BorderColor = Color.FromArgb("#8150FF");

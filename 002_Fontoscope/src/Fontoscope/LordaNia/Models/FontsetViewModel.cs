@@ -1093,6 +1093,7 @@ namespace LordaNia.Models
                 {
                     IsAccountPopupVisible = true;
                     OnAccountActionCommand.Execute(null);
+                    break;
                 }
             }
         }

@@ -241,15 +241,17 @@ namespace LordaNia.Models
                         pageParam.ImageItem.Source = null;
                     });
 
+                    int imageWidth = -1, imageHeight = -1;
                     Task serverTask = Task.Run(async () => {
                         CatalogImage? defaultImage = catalogImage ?? catalogItem.GetDefaultImage();
                         if (defaultImage != null) {
-                            string? imageUrl = Gallery.Gallery.GetImageUrl(CatalogData.SizeVariants, CatalogData.ImageBaseUrl, defaultImage.ImageKey, defaultImage.ImageSizes, (ushort) 720, DataImageFormat.Webp, out srcImageWidth, out srcImageHeight);
+                            string? imageUrl = Gallery.Gallery.GetImageUrl(CatalogData.SizeVariants, CatalogData.ImageBaseUrl, defaultImage.ImageKey, defaultImage.ImageSizes, (ushort) 720, DataImageFormat.Webp, out imageWidth, out imageHeight);
                             data = await Service.GetByteArray(imageUrl, false);
                         }
                     });
 
                     await Task.WhenAll(serverTask, uiTask);
+                    (srcImageWidth, srcImageHeight) = (imageWidth, imageHeight);
                     if (data is not null) {
                         pageParam.ImageItem.Source = ImageSource.FromStream(() => new MemoryStream(data));
                     }
