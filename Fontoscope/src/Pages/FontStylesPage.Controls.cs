@@ -178,7 +178,7 @@ public partial class FontStylesPage : ContentPage
             SelectionMode = SelectionMode.None,
             ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepScrollOffset,
             ItemsLayout = itemsLayout,
-            ItemTemplate = new DataTemplate(new ae { root = this }.LoadDataTemplate),
+            ItemTemplate = new DataTemplate(new StyleItemTemplate { root = this }.LoadDataTemplate),
             EmptyView = emptyView
         };
         Grid.SetRow(collectionView, 0);

@@ -8,8 +8,11 @@ namespace LordaNia
 {
     public partial class FontStylesPage : ContentPage
     {
-        private sealed partial class ae
+        private sealed class StyleItemTemplate
         {
+            // The page whose item template this builds (XAML compilation gives a data template its root).
+            internal FontStylesPage root = null!;
+
             internal object LoadDataTemplate()
             {
                 var itemGrid = new Grid();
