@@ -62,9 +62,9 @@ namespace LordaNia.Models
             pageWidth = (int) width;
             pageHeight = (int) height;
             if (page!.ImageItem is not null) {
-                (int AspectFittedWidth, int AspectFittedHeight) = AspectFitImage(srcImageWidth, srcImageHeight, pageWidth, pageHeight);
-                page.ImageItem.WidthRequest = AspectFittedWidth;
-                page.ImageItem.HeightRequest = AspectFittedHeight;
+                (int aspectFittedWidth, int aspectFittedHeight) = AspectFitImage(srcImageWidth, srcImageHeight, pageWidth, pageHeight);
+                page.ImageItem.WidthRequest = aspectFittedWidth;
+                page.ImageItem.HeightRequest = aspectFittedHeight;
             }
         }
 
@@ -207,7 +207,7 @@ namespace LordaNia.Models
             stopped = false;
             SetControlButtons(page);
             timer = new Timer(new TimerCallback(OnTimer));
-            timer.Change((uint) 0, timerInterval);
+            timer.Change(0, timerInterval);
         }
 
         internal void OnViewToggle()
@@ -245,7 +245,7 @@ namespace LordaNia.Models
                     Task serverTask = Task.Run(async () => {
                         CatalogImage? defaultImage = catalogImage ?? catalogItem.GetDefaultImage();
                         if (defaultImage != null) {
-                            string? imageUrl = Gallery.Gallery.GetImageUrl(CatalogData.SizeVariants, CatalogData.ImageBaseUrl, defaultImage.ImageKey, defaultImage.ImageSizes, (ushort) 720, DataImageFormat.Webp, out imageWidth, out imageHeight);
+                            string? imageUrl = Gallery.Gallery.GetImageUrl(CatalogData.SizeVariants, CatalogData.ImageBaseUrl, defaultImage.ImageKey, defaultImage.ImageSizes, DataImageHeightVariant.Large, DataImageFormat.Webp, out imageWidth, out imageHeight);
                             data = await Service.GetByteArray(imageUrl, false);
                         }
                     });
@@ -256,9 +256,9 @@ namespace LordaNia.Models
                         pageParam.ImageItem.Source = ImageSource.FromStream(() => new MemoryStream(data));
                     }
 
-                    (int AspectFittedWidth, int AspectFittedHeight) =  AspectFitImage(srcImageWidth, srcImageHeight, pageWidth, pageHeight);
-                    pageParam.ImageItem.WidthRequest = AspectFittedWidth;
-                    pageParam.ImageItem.HeightRequest = AspectFittedHeight;
+                    (int aspectFittedWidth, int aspectFittedHeight) = AspectFitImage(srcImageWidth, srcImageHeight, pageWidth, pageHeight);
+                    pageParam.ImageItem.WidthRequest = aspectFittedWidth;
+                    pageParam.ImageItem.HeightRequest = aspectFittedHeight;
                     (string fontFamily, string foundry) = fontFamilyHistory.GetFontFamily();
                     FontFamily = fontFamily; 
                     Foundry = foundry; 
@@ -273,8 +273,7 @@ namespace LordaNia.Models
                     Foundry = string.Empty; 
                     pageParam.ImageItem.Source = null;
                 }
-            } catch(Exception ex) {
-                string strMessage = ex.Message; 
+            } catch(Exception) {
             }
             if (pageParam.ImageItem.Source is null && catalogItem is not null) {
                 pageParam.LabelNoItem.Text = UI.TextWithInternetStatus(UI.FailedDownloadImage);
@@ -298,10 +297,8 @@ namespace LordaNia.Models
     
             int desiredWidth = pageWidth - gridMargin - gridMargin;
             int desiredHeight = this.pageHeight - gridMargin - gridMargin - fontFamilyRowHeight - controlsRowHeight;
-            int AspectFittedWidth = 0;
-            int AspectFittedHeight = 0;
-            Gallery.Gallery.AspectFit(srcImageWidth, srcImageHeight, desiredWidth, desiredHeight, out AspectFittedWidth, out AspectFittedHeight);
-            return (AspectFittedWidth, AspectFittedHeight);
+            Gallery.Gallery.AspectFit(srcImageWidth, srcImageHeight, desiredWidth, desiredHeight, out int aspectFittedWidth, out int aspectFittedHeight);
+            return (aspectFittedWidth, aspectFittedHeight);
         }
 
         /// <param name="pageParam"></param>
@@ -349,8 +346,8 @@ namespace LordaNia.Models
 
         private Timer? timer = null;
 
-        private uint timerInterval = (uint) 3000;
-        private uint animationInterval = (uint) 750;
+        private uint timerInterval = 3000;
+        private uint animationInterval = 750;
         private bool stopped = true;
 
         private bool firstTime = true;
