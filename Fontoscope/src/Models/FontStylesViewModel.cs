@@ -392,7 +392,7 @@ namespace LordaNia.Models
                     countItemsVisible = GetCountItemsVisible(page);
                     indexItemBuffer = GetIndexItemBuffer(indexLastItemVisible, countItemsVisible, countBuffersMax, sizeBucketPangrams);
                     await QueueDrawRestart();
-                    queueDraw.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
+                    queueDraw.Post((0, indexItemBuffer, PangramText, PangramSize, this));
                 });
             }
             else
@@ -407,7 +407,7 @@ namespace LordaNia.Models
                     {
                         int indexFirstItemInBuffer = indexItemBuffer + 1;
                         indexItemBuffer = indexItemBufferNew;
-                        queueDraw.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
+                        queueDraw.Post((indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
                     }
                 }
             }
@@ -511,7 +511,7 @@ namespace LordaNia.Models
             countItemsVisible = GetCountItemsVisible(pageParam);
             indexItemBuffer = GetIndexItemBuffer(countItemsVisible, countItemsVisible, countBuffersMax, sizeBucketPangrams);
             
-            queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
+            queueDraw?.Post((0, indexItemBuffer, PangramText, PangramSize, this));
 
             IsBusy = false;
         }
@@ -540,7 +540,7 @@ namespace LordaNia.Models
 
             indexItemBuffer = GetIndexItemBuffer(countItemsVisible, countItemsVisible, countBuffersMax, sizeBucketPangrams);
 
-            queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(0, indexItemBuffer, PangramText, PangramSize, this));
+            queueDraw?.Post((0, indexItemBuffer, PangramText, PangramSize, this));
 
             IsBusy = false;
         }
@@ -600,7 +600,7 @@ namespace LordaNia.Models
             await QueueDrawStop();
 
             queueDraw = new ActionBlock<(int, int, string, int, FontStylesViewModel)>(
-                 async function => await function.Item5.Draw(function.Item1, function.Item2, function.Item3, function.Item4)
+                 async drawRequest => await drawRequest.Item5.Draw(drawRequest.Item1, drawRequest.Item2, drawRequest.Item3, drawRequest.Item4)
             );
 
             StopDraw = false;
@@ -634,7 +634,7 @@ namespace LordaNia.Models
             {
                 int indexFirstItemInBuffer = indexItemBuffer + 1;
                 indexItemBuffer = indexItemBufferNew;
-                queueDraw?.Post(new ValueTuple<int, int, string, int, FontStylesViewModel>(indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
+                queueDraw?.Post((indexFirstItemInBuffer, indexItemBuffer, PangramText, PangramSize, this));
             }
         }
 
@@ -779,9 +779,8 @@ namespace LordaNia.Models
                             }
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        string eMsg = e.Message;
                     }
                 });
             }
@@ -802,10 +801,7 @@ namespace LordaNia.Models
             {
                 try
                 {
-                    (int, int) size = Storage.GetImageSize(data);
-
-                    int width = size.Item1;
-                    int height = size.Item2;
+                    var (width, height) = Storage.GetImageSize(data);
 
                     if (width < 0 || height < 0)
                     {
@@ -875,9 +871,7 @@ namespace LordaNia.Models
 
             if (HintFavoritesManage)
             {
-                bool hintFavoritesManageNew = false;
-                FontsetData.HintFavoritesManage = hintFavoritesManageNew;
-                HintFavoritesManage = hintFavoritesManageNew;
+                HintFavoritesManage = FontsetData.HintFavoritesManage = false;
             }
             fontStyle.IsSelected = !fontStyle.IsSelected;
         }
@@ -913,9 +907,7 @@ namespace LordaNia.Models
 
             if (HintMoreInfo)
             {
-                bool hintMoreInfoNew = false;
-                FontsetData.HintMoreInfo = hintMoreInfoNew;
-                HintMoreInfo = hintMoreInfoNew;
+                HintMoreInfo = FontsetData.HintMoreInfo = false;
             }
         }
 
@@ -936,9 +928,7 @@ namespace LordaNia.Models
 
             if (HintMoreInfo)
             {
-                bool hintMoreInfoNew = false;
-                FontsetData.HintMoreInfo = hintMoreInfoNew;
-                HintMoreInfo = hintMoreInfoNew;
+                HintMoreInfo = FontsetData.HintMoreInfo = false;
             }    
         }
 

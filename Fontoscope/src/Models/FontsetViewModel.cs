@@ -796,9 +796,8 @@ namespace LordaNia.Models
                 {
                     Application.Current?.Quit();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    _ = ex.Message;
                 }
             }
         }
