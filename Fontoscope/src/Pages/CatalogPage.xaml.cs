@@ -98,18 +98,18 @@ public partial class CatalogPage : ContentPage
 
     void PointerGestureRecognizer_PointerEntered(object sender, PointerEventArgs e)
     {
-        var category = sender as Border;
-        if (category is null)
+        var border = sender as Border;
+        if (border is null)
             return;
-        category.Stroke = UI.BorderColorHighlighted;
+        border.Stroke = UI.BorderColorHighlighted;
     }
 
     void PointerGestureRecognizer_PointerExited(object sender, PointerEventArgs e)
     {
-        var category = sender as Border;
-        if (category is null)
+        var border = sender as Border;
+        if (border is null)
             return;
-        category.Stroke = Colors.Transparent;
+        border.Stroke = Colors.Transparent;
     }
 
     void OnFilter(object sender, EventArgs e)

@@ -143,7 +143,7 @@ public partial class FontFamilyPage : ContentPage
         else
         {
             // For example if in MenuPage/HistoryPage/FontFamilyPage
-            await Shell.Current.GoToAsync($"FontsetPage");
+            await Shell.Current.GoToAsync("FontsetPage");
         }
     }
 

@@ -118,6 +118,6 @@ public partial class FontsetPage : ContentPage
                 await Launcher.OpenAsync(ServiceData.UrlRemoteFavorites);
             }
         }
-        catch(Exception exc) { }
+        catch(Exception) { }
     }
 }

@@ -40,11 +40,11 @@ public partial class LoadingPage : ContentPage
         var update = false;
         var activate = false;
         var error = string.Empty;
-        var t1 = Task.Run(async () => activate = await FontsetData.Init());
-        var t2 = Task.Run(async () => update = await Config.Get());
-        var t3 = Task.Run(async () => error = await CatalogData.Initialize());
+        var fontsetInit = Task.Run(async () => activate = await FontsetData.Init());
+        var configGet = Task.Run(async () => update = await Config.Get());
+        var catalogInit = Task.Run(async () => error = await CatalogData.Initialize());
         Storage.ClearImageCache();
-        await Task.WhenAll(t1, t2, t3);
+        await Task.WhenAll(fontsetInit, configGet, catalogInit);
         if (error.Length > 0)
         {
             labelInfo.Text = error;
